@@ -3,14 +3,10 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using torneTec.Visualization;
 using torneTec.Visualization.PropertyGrid;
-using torneTec.Common;
 using torneTec.Common.Automation;
-using torneTec.Common.Automation.Xgrid;
-using torneTec.Common.AutomationExceptions;
 using torneTec.Common.InterfaceDefinitions.DeviceInterfacesLib.XCP;
 using torneTec.PlatformObjects.XCP;
 using pmAutomation = torneTec.PlatformManagement.Automation;
-using torneTec.Common.Sal;
 using torneTec.PlatformManagement.Automation;
 using torneTec.PlatformObjects.Properties;
 using System.Runtime.CompilerServices;
@@ -22,7 +18,7 @@ namespace torneTec.PlatformObjects
     /// </summary>
     [ClassInterface(ClassInterfaceType.AutoDispatch)]
     [ComVisible(true)]
-    public class XCPCanAckSettings : INotifyPropertyChanged
+    public class XCPCanAckSettings : INotifyPropertyChanged, IPmXCPCanAckSettings
     {
         XcpBasePlatform m_platform;
 

@@ -4,7 +4,6 @@ using torneTec.Common.InterfaceDefinitions.DeviceInterfacesLib.XCP;
 using torneTec.PlatformManagement.Automation;
 using torneTec.PlatformManagement.Automation.Internal;
 using torneTec.PlatformObjects.XCP;
-using torneTec.PlatformBase.Automation;
 using torneTec.Visualization.PropertyGrid;
 using torneTec.Visualization;
 using System.ComponentModel;

@@ -1,5 +1,4 @@
 using torneTec.PlatformObjects.XCP;
-using torneTec.PlatformObjects.XCP.Resources;
 using torneTec.Visualization.PropertyGrid;
 using System;
 using System.ComponentModel;

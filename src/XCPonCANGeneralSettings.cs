@@ -3,7 +3,6 @@ namespace torneTec.PlatformObjects
     using System;
     using System.ComponentModel;
     using System.Runtime.InteropServices;
-    using XGrid.XGridTypes;
     using torneTec.Common.Automation;
     using torneTec.PlatformObjects.Common;
     using torneTec.PlatformObjects.Common.Inheritance;

@@ -6,15 +6,10 @@ using System.Runtime.InteropServices;
 using torneTec.Common.Automation;
 using torneTec.Common.InterfaceDefinitions.DeviceInterfacesLib;
 using torneTec.Common.VariableFramework.RasterService.Provider.Xcp.TransportLayer;
-using torneTec.DeviceLib.Common;
-using torneTec.GridDataTypesLib.Common;
-using torneTec.GridDataTypesLib.Extensions;
 using torneTec.InterfaceDefinitions.PlatformManagement;
 using torneTec.PlatformManagement.Automation;
 using torneTec.Platforms.Common.DeviceLib.Automation;
-using torneTec.Platforms.Common.DeviceLib.Xcp;
 using torneTec.PlatformObjects.CAN;
-using torneTec.PlatformObjects.Common.Resources;
 using torneTec.PlatformObjects.Controls.InterfaceSelectionDialog.Interfaces;
 using torneTec.PlatformObjects.Controls.InterfaceSelectionWizardPage;
 using torneTec.PlatformObjects.UITypeEditors;
@@ -22,7 +17,6 @@ using torneTec.PlatformObjects.XCP;
 using torneTec.Visualization;
 using torneTec.Visualization.PropertyGrid;
 
-using PlatformObjects.Common.Devices.Common;
 
 namespace torneTec.PlatformObjects
 {
