@@ -1,5 +1,6 @@
 // Stand-in for the host's automation interfaces (the IPm… types, their enums and the platform
-// events) that src/ implements or hands out. Members are exactly those src/ implements.
+// events) that src/ implements or hands out, the measurement event arguments and the platform
+// management types. Members are exactly those src/ implements.
 using System;
 using torneTec.Platforms.Common.DeviceLib.Automation;
 

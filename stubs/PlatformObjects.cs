@@ -80,7 +80,7 @@ namespace torneTec.PlatformObjects.XCP
 
         public abstract PfmPlatformType ProvidedPlatformType { get; }
 
-        public virtual string IPAddressPropertyName => null;
+        public abstract string IPAddressPropertyName { get; }
 
         protected abstract Guid GetDeviceGuid();
         protected abstract int GetSubModuleNumber();
