@@ -185,7 +185,7 @@ namespace torneTec.PlatformObjects
                         // remove MSB if set
                         mid = (~bit31) & mid;
                     }
-                    bool rc = m_platform.SetDevicePropertyValue("MasterIdentifier", mid);
+                    bool rc = m_platform.SetDevicePropertyValue("MasterIdentifier", (Int32)mid);
                     m_platform.EvalBool(rc);
                 }
 

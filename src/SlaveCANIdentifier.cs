@@ -191,7 +191,7 @@ namespace torneTec.PlatformObjects
                         // remove MSB if set
                         sid = (~bit31) & sid;
                     }
-                    bool rc = m_platform.SetDevicePropertyValue("SlaveIdentifier", sid);
+                    bool rc = m_platform.SetDevicePropertyValue("SlaveIdentifier", (Int32)sid);
                     m_platform.EvalBool(rc);
                 }                
                 

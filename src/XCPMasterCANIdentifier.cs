@@ -154,7 +154,7 @@ namespace torneTec.PlatformObjects
                     }
 
                     //write masterID to device
-                    success = platform.SetDevicePropertyValue("MasterIdentifier", canid);
+                    success = platform.SetDevicePropertyValue("MasterIdentifier", (int)canid);
                     platform.EvalBool(success);
                 }
 

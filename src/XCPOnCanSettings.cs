@@ -699,7 +699,7 @@ namespace torneTec.PlatformObjects
                     }
 
                     // now set the value (without the extended bit)
-                    ok = platform.SetDevicePropertyValue("SlaveIdentifier", slaveIDValue);
+                    ok = platform.SetDevicePropertyValue("SlaveIdentifier", (int)slaveIDValue);
                     platform.EvalBool(ok);
                 }
 
