@@ -85,10 +85,10 @@ namespace torneTec.PlatformObjects
                 // call.
                 using (new AutomationFlag(true))
                 {
-                    // Casting to XcpBasePlatform reaches the class member rather than this
-                    // explicit interface implementation, so the call does not recurse back into
-                    // this getter.
-                    return ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).ActiveVariableDescription;
+                    // A plain member access reaches the class member, never this explicit
+                    // interface implementation, so the call does not recurse back into this
+                    // getter.
+                    return this.ActiveVariableDescription;
                 }
             }
         }
@@ -125,7 +125,7 @@ namespace torneTec.PlatformObjects
 
                 using (new AutomationFlag(true))
                 {
-                    return ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).CalibrationState;
+                    return this.CalibrationState;
                 }
             }
         }
@@ -189,7 +189,7 @@ namespace torneTec.PlatformObjects
 
                 using (new AutomationFlag(true))
                 {
-                    return ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).ECUImageFullPath;
+                    return this.ECUImageFullPath;
                 }
             }
         }
@@ -205,7 +205,7 @@ namespace torneTec.PlatformObjects
 
                 using (new AutomationFlag(true))
                 {
-                    return ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).EPK_A2L;
+                    return this.EPK_A2L;
                 }
             }
         }
@@ -221,7 +221,7 @@ namespace torneTec.PlatformObjects
 
                 using (new AutomationFlag(true))
                 {
-                    return ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).EPK_ECU;
+                    return this.EPK_ECU;
                 }
             }
         }
@@ -237,7 +237,7 @@ namespace torneTec.PlatformObjects
 
                 using (new AutomationFlag(true))
                 {
-                    return ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).EPK_Image;
+                    return this.EPK_Image;
                 }
             }
         }
@@ -397,7 +397,7 @@ namespace torneTec.PlatformObjects
 
                 using (new AutomationFlag(true))
                 {
-                    return ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).ProposedCalibrationState;
+                    return this.ProposedCalibrationState;
                 }
             }
         }
@@ -413,7 +413,7 @@ namespace torneTec.PlatformObjects
 
                 using (new AutomationFlag(true))
                 {
-                    return ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).ProtocolLayerVersion;
+                    return this.ProtocolLayerVersion;
                 }
             }
         }
@@ -493,7 +493,7 @@ namespace torneTec.PlatformObjects
 
                 using (new AutomationFlag(true))
                 {
-                    return ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).TransportLayerVersion;
+                    return this.TransportLayerVersion;
                 }
             }
         }
@@ -541,7 +541,7 @@ namespace torneTec.PlatformObjects
 
                 using (new AutomationFlag(true))
                 {
-                    return ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).VariableDescriptions;
+                    return this.VariableDescriptions;
                 }
             }
         }
@@ -612,7 +612,7 @@ namespace torneTec.PlatformObjects
 
             using (new AutomationFlag(true))
             {
-                ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).ActivateDataPageFreezing();
+                this.ActivateDataPageFreezing();
             }
         }
         /// <summary>
@@ -682,7 +682,7 @@ namespace torneTec.PlatformObjects
 
             using (new AutomationFlag(true))
             {
-                ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).ClearQuickStartConfiguration();
+                this.ClearQuickStartConfiguration();
             }
         }
 
@@ -721,7 +721,7 @@ namespace torneTec.PlatformObjects
 
             using (new AutomationFlag(true))
             {
-                ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).CopyReferencePageToWorkingPage();
+                this.CopyReferencePageToWorkingPage();
             }
         }
         void IPmXCPonCANPlatform.CopyWorkingPageToReferencePage()
@@ -735,7 +735,7 @@ namespace torneTec.PlatformObjects
 
             using (new AutomationFlag(true))
             {
-                ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).CopyWorkingPageToReferencePage();
+                this.CopyWorkingPageToReferencePage();
             }
         }
         void IPmXCPonCANPlatform.Disconnect()
@@ -765,7 +765,7 @@ namespace torneTec.PlatformObjects
 
             using (new AutomationFlag(true))
             {
-                ((torneTec.PlatformObjects.XCP.XcpBasePlatform)this).PrepareECUForQuickStart();
+                this.PrepareECUForQuickStart();
             }
         }
         void IPmXCPonCANPlatform.StartMeasurement()
