@@ -87,7 +87,7 @@ namespace torneTec.PlatformObjects
             {
                 platform.CheckDeviceStateDisconnected();
 
-                object valueObj = (int)value;
+                object valueObj = value;
 
                 object correctValueObj = null;
 
@@ -198,7 +198,7 @@ namespace torneTec.PlatformObjects
                 if (m_STAInvoker.InvokeRequired)
                 {
                     Delegate d = Delegate.CreateDelegate(typeof(STAInvoker.STACallWrapper<bool>), this, "torneTec.PlatformManagement.Automation.IPmCANIdentifier.get_Extended");
-                    return (bool)m_STAInvoker.Call((STACallWrapper<bool>)d);
+                    return m_STAInvoker.Call((STACallWrapper<bool>)d);
                 }
 
                 // The automation flag marks the inner call as automated, which makes the Value
@@ -248,7 +248,7 @@ namespace torneTec.PlatformObjects
                 if (m_STAInvoker.InvokeRequired)
                 {
                     Delegate d = Delegate.CreateDelegate(typeof(STAInvoker.STACallWrapper<int>), this, "torneTec.PlatformManagement.Automation.IPmCANIdentifier.get_Value");
-                    return (int)m_STAInvoker.Call((STACallWrapper<int>)d);
+                    return m_STAInvoker.Call((STACallWrapper<int>)d);
                 }
 
                 using (new AutomationFlag(true))

@@ -180,7 +180,7 @@ namespace torneTec.PlatformObjects
         /// <summary>
         /// Specifies the master identifier (For the usage within the grid).
         /// </summary>
-        [SortOrder((int)100),
+        [SortOrder(100),
          LocalizableDisplayName("XCP_PLATFORM_CANMASTERID_DISPLAYNAME", "torneTec.PlatformObjects.Properties.Resources", "torneTec.Platform.XcpDeviceExtension"),
          LocalizableDescription("XCP_PLATFORM_CANMASTERID_DESCRIPTION", "torneTec.PlatformObjects.Properties.Resources", "torneTec.Platform.XcpDeviceExtension"),
          torneTec.Visualization.HelpID(50388998),
@@ -621,7 +621,7 @@ namespace torneTec.PlatformObjects
         /// <summary>
         /// Specifies the value of the can identifier.
         /// </summary>
-        [SortOrder((int)100),
+        [SortOrder(100),
          LocalizableDisplayName("XCP_PLATFORM_CANSLAVEID_DISPLAYNAME", "torneTec.PlatformObjects.Properties.Resources", "torneTec.Platform.XcpDeviceExtension"),
          LocalizableDescription("XCP_PLATFORM_CANSLAVEID_DESCRIPTION", "torneTec.PlatformObjects.Properties.Resources", "torneTec.Platform.XcpDeviceExtension"),
          torneTec.Visualization.HelpID(50389004),
